@@ -1,0 +1,10 @@
+namespace GallaRix.Utilities
+{
+    internal class HashUtility
+    {
+        public static string GetFileHash(string path)
+        {
+            return "";
+        }
+    }
+}
