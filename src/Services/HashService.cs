@@ -30,7 +30,7 @@ internal class HashService
         using var client = new HttpClient();
 
         var content = await client.GetStringAsync(
-            $"https://updates.example/downloads/{version}/hashes.txt");
+            $"{ServerSettings.DownloadsUrl}/{version}/hashes.txt");
 
         foreach (var line in content.Split('\n'))
         {

@@ -14,7 +14,7 @@ public static class ManifestService
     public static async Task<List<string>> GetManifestAsync(string version)
     {
         string url =
-            $"https://updates.example/downloads/{version}/manifest.txt";
+            $"{ServerSettings.DownloadsUrl}/{version}/manifest.txt";
 
         string content =
             await httpClient.GetStringAsync(url);

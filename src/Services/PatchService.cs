@@ -123,7 +123,7 @@ public static class PatchService
             progressCallback)
     {
         string url =
-            $"https://updates.example/downloads/{version}/{relativePath}";
+            $"{ServerSettings.DownloadsUrl}/{version}/{relativePath}";
 
         string basePath =
             Path.GetFullPath(

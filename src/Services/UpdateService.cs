@@ -18,7 +18,7 @@ public static class UpdateService
 
             string latestVersion =
                 (await client.GetStringAsync(
-                    "https://updates.example/downloads/latest.txt"))
+                    ServerSettings.DownloadsUrl + "/latest.txt"))
                 .Trim();
 
             result.ServerVersion =

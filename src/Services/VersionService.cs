@@ -59,7 +59,7 @@ public static class VersionService
         try
         {
             string version = (await httpClient.GetStringAsync(
-                "https://updates.example/downloads/latest.txt"))
+                ServerSettings.DownloadsUrl + "/latest.txt"))
                 .Trim();
 
             return NormalizeVersion(version);

@@ -1,10 +1,14 @@
+using System.IO;
+using System.Security.Cryptography;
+
 namespace GallaRix.Utilities
 {
     internal class HashUtility
     {
         public static string GetFileHash(string path)
         {
-            return "";
+            using var stream = File.OpenRead(path);
+            return Convert.ToHexString(SHA256.HashData(stream));
         }
     }
 }
