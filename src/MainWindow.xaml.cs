@@ -135,6 +135,7 @@ public partial class MainWindow : Window
                 serverGameVersion = "";
                 ServerVersionText.Text = "Server-Version: not available";
                 PlayButton.Content = "UPDATE";
+                StatusText.Text = "Status: Could not check for updates.";
                 return;
             }
 

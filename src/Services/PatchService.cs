@@ -152,7 +152,7 @@ public static class PatchService
 
         CreateDirectory(localPath);
 
-        var response =
+        using var response =
             await httpClient.GetAsync(
                 url,
                 HttpCompletionOption

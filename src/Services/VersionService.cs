@@ -80,7 +80,8 @@ public static class VersionService
         string latestVersion = await GetServerGameVersionAsync();
 
         if (string.IsNullOrWhiteSpace(latestVersion))
-            return false;
+            throw new HttpRequestException(
+                "Aktuelle Spielversion konnte nicht abgerufen werden.");
 
         return string.Equals(localVersion, latestVersion, StringComparison.OrdinalIgnoreCase);
     }
