@@ -1,7 +1,6 @@
 using GallaRix.Models;
 using System.Net.Http;
 using System.IO;
-using System.Diagnostics;
 
 namespace GallaRix.Services;
 
@@ -78,9 +77,6 @@ public static class PatchService
             {
                 current++;
 
-                var sw =
-                    Stopwatch.StartNew();
-
                 await
                 DownloadFileAsync(
                     latestVersion,
@@ -88,8 +84,6 @@ public static class PatchService
                     current,
                     filesToDownload.Count,
                     progressCallback);
-
-                sw.Stop();
             }
 
             result.Success = true;
