@@ -188,7 +188,7 @@ public static class PatchService
 
             downloaded += read;
 
-            double percent =
+            double fileFraction =
                 totalBytes > 0
                 ? (double)downloaded /
                   totalBytes
@@ -197,7 +197,7 @@ public static class PatchService
             double overallPercent =
                 totalFiles > 0
                 ? ((currentFile - 1) +
-                  percent) /
+                  fileFraction) /
                   totalFiles * 100
 
                 : 100;
