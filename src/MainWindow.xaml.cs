@@ -30,13 +30,13 @@ public partial class MainWindow : Window
 
     private void LoadLocalVersion()
     {
-        string localVersion =
+        string versionText =
             VersionService.GetLocalGameVersion();
 
-        if (!string.IsNullOrEmpty(localVersion))
+        if (!string.IsNullOrEmpty(versionText))
         {
             LocalVersionText.Text =
-                localVersion;
+                versionText;
         }
         else
         {
